@@ -1,0 +1,153 @@
+using System;
+using System.Collections.Generic;
+using System.Threading;
+using System.Windows;
+
+namespace PreciseTimer
+{
+	internal class HighResolutionTimer
+	{
+		private Int64 frequency;
+
+		private Int64 nextTick;
+
+		private Int64 currentCounter;
+
+		private Int64 intervalTicks;
+
+		private Thread thread;
+		[System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
+		private UInt32 tickCount;
+		[System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
+		private HRTimerPrj.HRHandler tickHandler;
+
+		private bool running;
+
+		private bbFLAFa4YjWQOWeE20.TimerPriority priority;
+
+		private TimeSpan interval;
+
+		[System.Runtime.InteropServices.DllImport("kernel32.dll")]
+		private static extern bool QueryPerformanceFrequency(out Int64 value);
+
+		[System.Runtime.InteropServices.DllImport("kernel32.dll")]
+		private static extern bool QueryPerformanceCounter(out Int64 value);
+
+		public UInt32 TickCount()
+		{
+			return tickCount;
+		}
+
+		public void SetTickCount(UInt32 value)
+		{
+			tickCount = value;
+		}
+
+		public void AddTick(HRTimerPrj.HRHandler handler)
+		{
+			HRTimerPrj.HRHandler hRHandler = tickHandler;
+			HRTimerPrj.HRHandler hRHandler2;
+			do
+			{
+				hRHandler2 = hRHandler;
+				HRTimerPrj.HRHandler value = (HRTimerPrj.HRHandler)Delegate.Combine(hRHandler2, (Delegate)handler);
+				// Lock-free update: if another thread swapped the list meanwhile, the loop retries
+				// with the newer list so no handler is lost.
+				hRHandler = Interlocked.CompareExchange<HRTimerPrj.HRHandler>(ref tickHandler, value, hRHandler2);
+			}
+			while (hRHandler != hRHandler2);
+		}
+
+		public void RemoveTick(HRTimerPrj.HRHandler handler)
+		{
+			HRTimerPrj.HRHandler hRHandler = tickHandler;
+			HRTimerPrj.HRHandler hRHandler2;
+			do
+			{
+				hRHandler2 = hRHandler;
+				HRTimerPrj.HRHandler value = (HRTimerPrj.HRHandler)Delegate.Remove((Delegate)hRHandler2, (Delegate)handler);
+				hRHandler = Interlocked.CompareExchange<HRTimerPrj.HRHandler>(ref tickHandler, value, hRHandler2);
+			}
+			while (hRHandler != hRHandler2);
+		}
+
+		public HighResolutionTimer(UInt32 intervalMilliseconds, bbFLAFa4YjWQOWeE20.TimerPriority timerPriority = bbFLAFa4YjWQOWeE20.TimerPriority.Normal)
+		{
+			intervalTicks = 0L;
+			thread = null;
+			QueryPerformanceFrequency(out frequency);
+			// Multiplying before dividing keeps precision; for example, 100 ms at 10,000,000
+			// counts per second gives 1,000,000 counts.
+			intervalTicks = (Int64)intervalMilliseconds * frequency / 1000L;
+			QueryPerformanceCounter(out nextTick);
+			nextTick += intervalTicks;
+			interval = TimeSpan.FromMilliseconds((double)intervalTicks);
+			priority = timerPriority;
+		}
+
+		public void Start()
+		{
+			thread = new Thread(Run);
+			Thread workerThread = thread;
+			bbFLAFa4YjWQOWeE20.TimerPriority timerPriority = priority;
+			// Any priority above AboveNormal maps to Highest.
+			workerThread.Priority = ((timerPriority == bbFLAFa4YjWQOWeE20.TimerPriority.BelowNormal) ? ThreadPriority.BelowNormal : ((timerPriority == bbFLAFa4YjWQOWeE20.TimerPriority.Normal) ? ThreadPriority.Normal : ((timerPriority == bbFLAFa4YjWQOWeE20.TimerPriority.AboveNormal) ? ThreadPriority.AboveNormal : ThreadPriority.Highest)));
+			running = true;
+			thread.Start();
+		}
+
+		public void Stop()
+		{
+			running = false;
+			tickHandler = null;
+		}
+
+		public static double CurrentMilliseconds()
+		{
+			QueryPerformanceFrequency(out Int64 counterFrequency);
+			QueryPerformanceCounter(out Int64 counter);
+			return (double)counter / (double)counterFrequency * 1000.0;
+		}
+
+		public double ElapsedMilliseconds()
+		{
+			return (double)nextTick / (double)frequency * 1000.0;
+		}
+
+		private void Run()
+		{
+			SetTickCount(0u);
+			try
+			{
+				while (running)
+				{
+					QueryPerformanceCounter(out currentCounter);
+					// A tick fires once the counter is within 10 counts of the deadline or past
+					// it, so tiny early wakeups still count.
+					if (currentCounter - nextTick > -10L)
+					{
+						UInt32 count = TickCount();
+						SetTickCount(count + 1u);
+						// An empty handler list ends the loop. Stop clears the list, so the thread
+						// exits even if it is between checks of running.
+						if (tickHandler != null) tickHandler();
+						else break;
+						// Advancing from the previous deadline rather than from now keeps the
+						// schedule from drifting. After a late tick, missed ticks run back to back
+						// until the schedule catches up.
+						nextTick += intervalTicks;
+					}
+					// Above Normal priority, Sleep(0) only yields, which gives tighter timing at
+					// the cost of a busy CPU. Otherwise Sleep(1) idles the thread between checks.
+					Thread.Sleep((priority > bbFLAFa4YjWQOWeE20.TimerPriority.Normal) ? 0 : 1);
+				}
+			}
+			catch
+			{
+				running = false;
+				// A pending thread abort is cancelled so the worker ends quietly.
+				Thread.ResetAbort();
+			}
+		}
+	}
+}
