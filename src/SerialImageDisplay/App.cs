@@ -6,5 +6,11 @@ namespace SerialImageDisplay
 		public App()
 		{
 		}
+
+		[System.STAThread]
+		public static void Main()
+		{
+			new App().Run(new SerialImage.MainWindow());
+		}
 	}
 }
