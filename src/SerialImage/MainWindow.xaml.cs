@@ -112,15 +112,15 @@ namespace SerialImage
 
             IList<customer> StopBitsList = new List<customer>() 
             { 
-                new customer() { DisplayMember = "1", SelectedValue = "One" },
-                new customer() { DisplayMember = "1.5", SelectedValue = "One point five" },
-                new customer() { DisplayMember = "2", SelectedValue = "Two" }
+                new customer() { DisplayMember = "1", SelectedValue = ((int)StopBits.One).ToString() },
+                new customer() { DisplayMember = "1.5", SelectedValue = ((int)StopBits.OnePointFive).ToString() },
+                new customer() { DisplayMember = "2", SelectedValue = ((int)StopBits.Two).ToString() }
             };
             StopBits_ComboBox.ItemsSource = StopBitsList;
             StopBits_ComboBox.DisplayMemberPath = "DisplayMember";
-            // The value path is the numeric display text ("1", "1.5", "2"), which the open code
-            // converts to a number and casts to StopBits.
-            StopBits_ComboBox.SelectedValuePath = "DisplayMember";
+            // Like the Parity list, each item stores its enum's integer value as text, which the open
+            // code converts straight back to StopBits.
+            StopBits_ComboBox.SelectedValuePath = "SelectedValue";
             //初始化先前保存串口设置
             BaudRate_ComboBox.SelectedIndex = Properties.Settings.Default.RateList;
             Parity_ComboBox.SelectedIndex = Properties.Settings.Default.ParityCom;
@@ -147,6 +147,7 @@ namespace SerialImage
             GRAY4_radioButton.IsChecked = Properties.Settings.Default.GRAY4;
             GRAY8_radioButton.IsChecked = Properties.Settings.Default.GRAY8;
             RGB565_radioButton.IsChecked = Properties.Settings.Default.RGB565;
+            getImageFormat();
 
             ImageWidth_TextBox.Text = Properties.Settings.Default.ImageWidth.ToString();
             ImageHeight_TextBox.Text = Properties.Settings.Default.ImageHeight.ToString();
@@ -236,7 +237,7 @@ namespace SerialImage
                     // The Parity list stores each enum's integer value as text, so it converts
                     // straight back to the enum.
                     SerialPort.Parity = (Parity)Convert.ToInt32(Parity_ComboBox.SelectedValue);
-                    SerialPort.StopBits = (StopBits)Convert.ToDouble(StopBits_ComboBox.SelectedValue);
+                    SerialPort.StopBits = (StopBits)Convert.ToInt32(StopBits_ComboBox.SelectedValue);
                     SerialPort.Open();
                 }
                 catch (Exception ex)
@@ -399,8 +400,8 @@ namespace SerialImage
                                                         // Each RGB565 pixel arrives high byte first and is
                                                         // assembled into one ushort. A line starts at
                                                         // lineIndex * width pixels.
-                                                        imageData_RGB565[len + i] = (ushort)(receiveBufferList[frameIndex + 8 + i * 2] << 8);
-                                                        imageData_RGB565[len + i] |= (receiveBufferList[frameIndex + 8 + i * 2 + 1]);
+                                                        imageData_RGB565[len + i] = (ushort)(receiveBufferList[frameIndex + 7 + i * 2] << 8);
+                                                        imageData_RGB565[len + i] |= (receiveBufferList[frameIndex + 7 + i * 2 + 1]);
                                                     }
                                                     drawingOnWriteableBitmap(imageData_RGB565);
                                                     break;
