@@ -81,7 +81,7 @@ namespace PreciseTimer
 			intervalTicks = (Int64)intervalMilliseconds * frequency / 1000L;
 			QueryPerformanceCounter(out nextTick);
 			nextTick += intervalTicks;
-			interval = TimeSpan.FromMilliseconds((double)intervalTicks);
+			interval = TimeSpan.FromMilliseconds((double)intervalMilliseconds);
 			priority = timerPriority;
 		}
 
@@ -93,6 +93,9 @@ namespace PreciseTimer
 			// Any priority above AboveNormal maps to Highest.
 			workerThread.Priority = ((timerPriority == bbFLAFa4YjWQOWeE20.TimerPriority.BelowNormal) ? ThreadPriority.BelowNormal : ((timerPriority == bbFLAFa4YjWQOWeE20.TimerPriority.Normal) ? ThreadPriority.Normal : ((timerPriority == bbFLAFa4YjWQOWeE20.TimerPriority.AboveNormal) ? ThreadPriority.AboveNormal : ThreadPriority.Highest)));
 			running = true;
+			// The first deadline counts from Start, not from construction, so no missed ticks fire.
+			QueryPerformanceCounter(out nextTick);
+			nextTick += intervalTicks;
 			thread.Start();
 		}
 
@@ -129,8 +132,10 @@ namespace PreciseTimer
 						UInt32 count = TickCount();
 						SetTickCount(count + 1u);
 						// An empty handler list ends the loop. Stop clears the list, so the thread
-						// exits even if it is between checks of running.
-						if (tickHandler != null) tickHandler();
+						// exits even if it is between checks of running. The list is read once, so a
+						// Stop from another thread cannot clear it between the check and the call.
+						HRTimerPrj.HRHandler handler = tickHandler;
+						if (handler != null) handler();
 						else break;
 						// Advancing from the previous deadline rather than from now keeps the
 						// schedule from drifting. After a late tick, missed ticks run back to back
@@ -142,11 +147,12 @@ namespace PreciseTimer
 					Thread.Sleep((priority > bbFLAFa4YjWQOWeE20.TimerPriority.Normal) ? 0 : 1);
 				}
 			}
-			catch
+			catch (Exception ex)
 			{
 				running = false;
-				// A pending thread abort is cancelled so the worker ends quietly.
-				Thread.ResetAbort();
+				// A pending thread abort is cancelled so the worker ends quietly; a handler's own
+				// exception just ends the loop.
+				if (ex is ThreadAbortException) Thread.ResetAbort();
 			}
 		}
 	}

@@ -296,6 +296,9 @@ namespace SerialImage
             // This handler runs on a SerialPort worker thread. Every control and the image buffers
             // are touched only through the dispatcher. Width, height and format are read again on
             // each event, so edits take effect on the next frame.
+            // The close paths spin on this flag, so it is set before this event first waits on the
+            // UI thread; a close that comes meanwhile then waits for the event to end.
+            serialHandling = true;
             Application.Current.Dispatcher.Invoke(new Action(delegate
             {
                 int.TryParse(ImageWidth_TextBox.Text, out width);
@@ -304,12 +307,11 @@ namespace SerialImage
             }));
             // Set by the close paths before they wait on serialHandling, so no new read starts
             // while the port is being closed.
-            if (serialStop) return;
+            if (serialStop) { serialHandling = false; return; }
             try
             {
-                // The close paths spin on this flag. The finally below resets it even when a read
-                // throws, so they never wait forever.
-                serialHandling = true;
+                // The finally below resets the flag even when a read throws, so the close paths
+                // never wait forever.
                 List<byte> serialBufferList = new List<byte>();
                 while (SerialPort.BytesToRead > 0)
                 {
@@ -338,8 +340,10 @@ namespace SerialImage
                             // A frame is A5 5A, a 16-bit little-endian total length at offsets
                             // 2-3, a command byte at 4, and a closing AA as the last byte at
                             // offset length - 1. So the length counts the whole frame, header and
-                            // trailer included. If too few bytes have arrived, these indexers
-                            // throw, and the catch below drops everything buffered.
+                            // trailer included. A frame whose bytes have not all arrived stays
+                            // buffered until a later event brings the rest.
+                            if (receiveBufferList.Count < frameIndex + 4 || (receiveBufferList[frameIndex] == 0xA5 && receiveBufferList[frameIndex + 1] == 0x5A && receiveBufferList.Count < BitConverter.ToUInt16(receiveBufferList.ToArray(), frameIndex + 2) + frameIndex))
+                                return;
                             if (
                                 receiveBufferList[frameIndex] == 0xA5 &&
                                 receiveBufferList[frameIndex + 1] == 0x5A &&
@@ -611,7 +615,7 @@ namespace SerialImage
                 // the stride times the height, is swallowed, and the previous image stays on
                 // screen.
                 WriteableBitmap writeableBitmap = new WriteableBitmap(width, height, 0, 0, PixelFormats.Bgr565, null);
-                writeableBitmap.WritePixels(new Int32Rect(0, 0, width, height), imageData, writeableBitmap.BackBufferStride, 0);//修改backbuffer位图
+                writeableBitmap.WritePixels(new Int32Rect(0, 0, width, height), imageData, width * 2, 0);//修改backbuffer位图
                 myImage.Source = writeableBitmap;
                 // Parameters:
                 //   rect:
@@ -634,7 +638,7 @@ namespace SerialImage
             try
             {
                 WriteableBitmap writeableBitmap = new WriteableBitmap(width, height, 0, 0, PixelFormats.Gray8, null);
-                writeableBitmap.WritePixels(new Int32Rect(0, 0, width, height), imageData, writeableBitmap.BackBufferStride, 0);//修改backbuffer位图
+                writeableBitmap.WritePixels(new Int32Rect(0, 0, width, height), imageData, width, 0);//修改backbuffer位图
                 myImage.Source = writeableBitmap;
             }
             catch (Exception) { }
@@ -648,7 +652,7 @@ namespace SerialImage
             try
             {
                 WriteableBitmap writeableBitmap = new WriteableBitmap(width, height, 0, 0, PixelFormats.Gray4, null);
-                writeableBitmap.WritePixels(new Int32Rect(0, 0, width, height), imageData, writeableBitmap.BackBufferStride, 0);//修改backbuffer位图
+                writeableBitmap.WritePixels(new Int32Rect(0, 0, width, height), imageData, width / 2, 0);//修改backbuffer位图
                 myImage.Source = writeableBitmap;
             }
             catch (Exception) { }
@@ -669,7 +673,7 @@ namespace SerialImage
                     else tempDataPointer[i] = 0x00;
                 }
                 WriteableBitmap writeableBitmap = new WriteableBitmap(width, height, 0, 0, PixelFormats.Gray8, null);
-                writeableBitmap.WritePixels(new Int32Rect(0, 0, width, height), tempDataPointer, writeableBitmap.BackBufferStride, 0);//修改backbuffer位图
+                writeableBitmap.WritePixels(new Int32Rect(0, 0, width, height), tempDataPointer, width, 0);//修改backbuffer位图
                 myImage.Source = writeableBitmap;
             }
             catch (Exception) { }
@@ -706,10 +710,9 @@ namespace SerialImage
             Properties.Settings.Default.GRAY8 = GRAY8_radioButton.IsChecked.Value;
             Properties.Settings.Default.RGB565 = RGB565_radioButton.IsChecked.Value;
 
-            // The sizes are saved through Int16, so the text must fit in a short or Convert throws
-            // here during closing.
-            Properties.Settings.Default.ImageWidth = Convert.ToInt16(ImageWidth_TextBox.Text);
-            Properties.Settings.Default.ImageHeight = Convert.ToInt16(ImageHeight_TextBox.Text);
+            // The sizes are saved as Int16; a size too large for that keeps the one saved before.
+            if (short.TryParse(ImageWidth_TextBox.Text, out short imageWidth)) Properties.Settings.Default.ImageWidth = imageWidth;
+            if (short.TryParse(ImageHeight_TextBox.Text, out short imageHeight)) Properties.Settings.Default.ImageHeight = imageHeight;
 
             Properties.Settings.Default.RateList = BaudRate_ComboBox.SelectedIndex;
             Properties.Settings.Default.ParityCom = Parity_ComboBox.SelectedIndex;
