@@ -23,7 +23,7 @@ namespace PreciseTimer
 
 		private bool running;
 
-		private bbFLAFa4YjWQOWeE20.TimerPriority priority;
+		private TimerPriority priority;
 
 		private TimeSpan interval;
 
@@ -71,7 +71,7 @@ namespace PreciseTimer
 			while (hRHandler != hRHandler2);
 		}
 
-		public HighResolutionTimer(UInt32 intervalMilliseconds, bbFLAFa4YjWQOWeE20.TimerPriority timerPriority = bbFLAFa4YjWQOWeE20.TimerPriority.Normal)
+		public HighResolutionTimer(UInt32 intervalMilliseconds, TimerPriority timerPriority = TimerPriority.Normal)
 		{
 			intervalTicks = 0L;
 			thread = null;
@@ -89,9 +89,9 @@ namespace PreciseTimer
 		{
 			thread = new Thread(Run);
 			Thread workerThread = thread;
-			bbFLAFa4YjWQOWeE20.TimerPriority timerPriority = priority;
+			TimerPriority timerPriority = priority;
 			// Any priority above AboveNormal maps to Highest.
-			workerThread.Priority = ((timerPriority == bbFLAFa4YjWQOWeE20.TimerPriority.BelowNormal) ? ThreadPriority.BelowNormal : ((timerPriority == bbFLAFa4YjWQOWeE20.TimerPriority.Normal) ? ThreadPriority.Normal : ((timerPriority == bbFLAFa4YjWQOWeE20.TimerPriority.AboveNormal) ? ThreadPriority.AboveNormal : ThreadPriority.Highest)));
+			workerThread.Priority = ((timerPriority == TimerPriority.BelowNormal) ? ThreadPriority.BelowNormal : ((timerPriority == TimerPriority.Normal) ? ThreadPriority.Normal : ((timerPriority == TimerPriority.AboveNormal) ? ThreadPriority.AboveNormal : ThreadPriority.Highest)));
 			running = true;
 			// The first deadline counts from Start, not from construction, so no missed ticks fire.
 			QueryPerformanceCounter(out nextTick);
@@ -144,7 +144,7 @@ namespace PreciseTimer
 					}
 					// Above Normal priority, Sleep(0) only yields, which gives tighter timing at
 					// the cost of a busy CPU. Otherwise Sleep(1) idles the thread between checks.
-					Thread.Sleep((priority > bbFLAFa4YjWQOWeE20.TimerPriority.Normal) ? 0 : 1);
+					Thread.Sleep((priority > TimerPriority.Normal) ? 0 : 1);
 				}
 			}
 			catch (Exception ex)

@@ -1,4 +1,4 @@
-namespace bbFLAFa4YjWQOWeE20
+namespace PreciseTimer
 {
 	public enum TimerPriority
 	{
