@@ -380,14 +380,14 @@ namespace SerialImage
                                                     // are discarded.
                                                     for (Int32 i = 0; i < num; i++)
                                                         imageData_Gray1[len + i] = receiveBufferList[frameIndex + i + 7];
-                                                    gRaY16fz(imageData_Gray1);
+                                                    drawingGray1OnWriteableBitmap(imageData_Gray1);
                                                     break;
                                                 case 4:
                                                     len = lineIndex * width / 2;
                                                     num = BitConverter.ToUInt16(receiveBufferList.ToArray(), frameIndex + 2) - 8;
                                                     for (Int32 i = 0; i < num; i++)
                                                         imageData_Gray4[len + i] = receiveBufferList[frameIndex + i + 7];
-                                                    gRay16fz(imageData_Gray4);
+                                                    drawingGray4OnWriteableBitmap(imageData_Gray4);
                                                     break;
                                                 case 8:
                                                     len = lineIndex * width / 1;
@@ -551,7 +551,7 @@ namespace SerialImage
                             else imageData_Gray1[(y * width / 8 + x)] = 0x55; //01010101
                         }
                     }
-                    gRaY16fz(imageData_Gray1);
+                    drawingGray1OnWriteableBitmap(imageData_Gray1);
                     break;
                 case 4:
                     imageData_Gray4 = new byte[width * height / 2];
@@ -565,7 +565,7 @@ namespace SerialImage
                             imageData_Gray4[(y * width / 2 + x)] = (byte)(((byte)((float)(x * 2) / width * 16)) | ((byte)((float)(x * 2) / width * 16) << 4));
                         }
                     }
-                    gRay16fz(imageData_Gray4);
+                    drawingGray4OnWriteableBitmap(imageData_Gray4);
                     break;
                 case 8:
                     imageData_Gray8 = new byte[width * height];
@@ -647,7 +647,7 @@ namespace SerialImage
         /// <summary>
         /// Shows packed 4-bit gray, two pixels per byte, with the high nibble first.
         /// </summary>
-        private void gRay16fz(byte[] imageData)
+        private void drawingGray4OnWriteableBitmap(byte[] imageData)
         {
             try
             {
@@ -662,7 +662,7 @@ namespace SerialImage
         /// Expands 1-bit data to Gray8, most significant bit first, so 0xAA becomes 255, 0, 255, 0,
         /// and so on. The source needs at least width * height / 8 bytes.
         /// </summary>
-        private void gRaY16fz(byte[] imageData)
+        private void drawingGray1OnWriteableBitmap(byte[] imageData)
         {
             try
             {
