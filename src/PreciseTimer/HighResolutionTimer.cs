@@ -45,30 +45,30 @@ namespace PreciseTimer
 
 		public void AddTick(HRTimerPrj.HRHandler handler)
 		{
-			HRTimerPrj.HRHandler hRHandler = tickHandler;
-			HRTimerPrj.HRHandler hRHandler2;
+			HRTimerPrj.HRHandler current = tickHandler;
+			HRTimerPrj.HRHandler expected;
 			do
 			{
-				hRHandler2 = hRHandler;
-				HRTimerPrj.HRHandler value = (HRTimerPrj.HRHandler)Delegate.Combine(hRHandler2, (Delegate)handler);
+				expected = current;
+				HRTimerPrj.HRHandler value = (HRTimerPrj.HRHandler)Delegate.Combine(expected, handler);
 				// Lock-free update: if another thread swapped the list meanwhile, the loop retries
 				// with the newer list so no handler is lost.
-				hRHandler = Interlocked.CompareExchange<HRTimerPrj.HRHandler>(ref tickHandler, value, hRHandler2);
+				current = Interlocked.CompareExchange(ref tickHandler, value, expected);
 			}
-			while (hRHandler != hRHandler2);
+			while (current != expected);
 		}
 
 		public void RemoveTick(HRTimerPrj.HRHandler handler)
 		{
-			HRTimerPrj.HRHandler hRHandler = tickHandler;
-			HRTimerPrj.HRHandler hRHandler2;
+			HRTimerPrj.HRHandler current = tickHandler;
+			HRTimerPrj.HRHandler expected;
 			do
 			{
-				hRHandler2 = hRHandler;
-				HRTimerPrj.HRHandler value = (HRTimerPrj.HRHandler)Delegate.Remove((Delegate)hRHandler2, (Delegate)handler);
-				hRHandler = Interlocked.CompareExchange<HRTimerPrj.HRHandler>(ref tickHandler, value, hRHandler2);
+				expected = current;
+				HRTimerPrj.HRHandler value = (HRTimerPrj.HRHandler)Delegate.Remove(expected, handler);
+				current = Interlocked.CompareExchange(ref tickHandler, value, expected);
 			}
-			while (hRHandler != hRHandler2);
+			while (current != expected);
 		}
 
 		public HighResolutionTimer(UInt32 intervalMilliseconds, TimerPriority timerPriority = TimerPriority.Normal)
@@ -78,20 +78,18 @@ namespace PreciseTimer
 			QueryPerformanceFrequency(out frequency);
 			// Multiplying before dividing keeps precision; for example, 100 ms at 10,000,000
 			// counts per second gives 1,000,000 counts.
-			intervalTicks = (Int64)intervalMilliseconds * frequency / 1000L;
+			intervalTicks = intervalMilliseconds * frequency / 1000L;
 			QueryPerformanceCounter(out nextTick);
 			nextTick += intervalTicks;
-			interval = TimeSpan.FromMilliseconds((double)intervalMilliseconds);
+			interval = TimeSpan.FromMilliseconds(intervalMilliseconds);
 			priority = timerPriority;
 		}
 
 		public void Start()
 		{
 			thread = new Thread(Run);
-			Thread workerThread = thread;
-			TimerPriority timerPriority = priority;
 			// Any priority above AboveNormal maps to Highest.
-			workerThread.Priority = ((timerPriority == TimerPriority.BelowNormal) ? ThreadPriority.BelowNormal : ((timerPriority == TimerPriority.Normal) ? ThreadPriority.Normal : ((timerPriority == TimerPriority.AboveNormal) ? ThreadPriority.AboveNormal : ThreadPriority.Highest)));
+			thread.Priority = ((priority == TimerPriority.BelowNormal) ? ThreadPriority.BelowNormal : ((priority == TimerPriority.Normal) ? ThreadPriority.Normal : ((priority == TimerPriority.AboveNormal) ? ThreadPriority.AboveNormal : ThreadPriority.Highest)));
 			running = true;
 			// The first deadline counts from Start, not from construction, so no missed ticks fire.
 			QueryPerformanceCounter(out nextTick);
@@ -129,8 +127,7 @@ namespace PreciseTimer
 					// it, so tiny early wakeups still count.
 					if (currentCounter - nextTick > -10L)
 					{
-						UInt32 count = TickCount();
-						SetTickCount(count + 1u);
+						SetTickCount(TickCount() + 1u);
 						// An empty handler list ends the loop. Stop clears the list, so the thread
 						// exits even if it is between checks of running. The list is read once, so a
 						// Stop from another thread cannot clear it between the check and the call.
