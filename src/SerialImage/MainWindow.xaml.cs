@@ -299,19 +299,19 @@ namespace SerialImage
             // The close paths spin on this flag, so it is set before this event first waits on the
             // UI thread; a close that comes meanwhile then waits for the event to end.
             serialHandling = true;
-            Application.Current.Dispatcher.Invoke(new Action(delegate
-            {
-                int.TryParse(ImageWidth_TextBox.Text, out width);
-                int.TryParse(ImageHeight_TextBox.Text, out height);
-                getImageFormat();
-            }));
-            // Set by the close paths before they wait on serialHandling, so no new read starts
-            // while the port is being closed.
-            if (serialStop) { serialHandling = false; return; }
             try
             {
-                // The finally below resets the flag even when a read throws, so the close paths
-                // never wait forever.
+                Application.Current.Dispatcher.Invoke(new Action(delegate
+                {
+                    int.TryParse(ImageWidth_TextBox.Text, out width);
+                    int.TryParse(ImageHeight_TextBox.Text, out height);
+                    getImageFormat();
+                }));
+                // Set by the close paths before they wait on serialHandling, so no new read starts
+                // while the port is being closed.
+                if (serialStop) return;
+                // The finally below resets the flag on this return too, and even when a read or
+                // an Invoke throws, so the close paths never wait forever.
                 List<byte> serialBufferList = new List<byte>();
                 while (SerialPort.BytesToRead > 0)
                 {
